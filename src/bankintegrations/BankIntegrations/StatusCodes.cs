@@ -1,0 +1,16 @@
+namespace BankIntegrations
+{
+    public enum StatusCodes
+    {
+        Unregistered,
+        Pending,
+        Registered
+    }
+
+    public enum StatusCodesColors
+    {
+        Gray,
+        Yellow,
+        ForestGreen
+    }
+}
