@@ -1,3 +1,4 @@
+using BankIntegrations;
 using BankIntegrations.Model;
 using BankIntegrations.Utils;
 using ConnectedBankingDataLayer;

@@ -207,7 +207,7 @@ namespace BankIntegrations
             return opstatus;
         }
 
-        public static Model.Outputstatus ProcessSmartMsgBox(string Header, string Content, int Imagetype,string VideoLink)
+        public static Model.Outputstatus ProcessSmartMsgBox(string Header, string Content, int Imagetype,string VideoLink = "")
         {
             Model.Outputstatus opstatus = new Model.Outputstatus();
             Model.MessageBoxParams mbp = new Model.MessageBoxParams();

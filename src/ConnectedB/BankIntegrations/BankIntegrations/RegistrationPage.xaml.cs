@@ -50,7 +50,7 @@ namespace BankIntegrations
                 }
                 if (Empid == "" || Empid == null)
                 {
-                    bankintegrations.BankIntegrationsClass.ProcessSmartMsgBox("Registration", "Employee license is not available", 0, "");
+                    BankIntegrationsClass.ProcessSmartMsgBox("Registration", "Employee license is not available", 0, "");
                 }
                 string Bankledgercode = GetBankcode(listBankLedger.Text);
                 int Privilegecode = GetPrivilegeCode(chkAutoBrs.IsChecked.Value, chkPayment.IsChecked.Value);
@@ -102,7 +102,7 @@ namespace BankIntegrations
                         Window.GetWindow(Parent).Close();
                     }), DispatcherPriority.Send);
 
-                    bankintegrations.BankIntegrationsClass.ProcessSmartMsgBox("Registration", "User Details Updated Successfully", 1, "");
+                    BankIntegrationsClass.ProcessSmartMsgBox("Registration", "User Details Updated Successfully", 1, "");
                 }
                 item = (RegistrationParams)(sender as Button).Tag;
                 kita.bankId = item.bankId;
@@ -118,7 +118,7 @@ namespace BankIntegrations
                 Incoming_Json.code = "400";
                 Incoming_Json.message = ex.Message;
                 Incoming_Json.success = "false";
-                bankintegrations.BankIntegrationsClass.ProcessSmartMsgBox("Registration", Incoming_Json.message.ToString(), Incoming_Json.code == "200" ? 1 : 0, "");
+                BankIntegrationsClass.ProcessSmartMsgBox("Registration", Incoming_Json.message.ToString(), Incoming_Json.code == "200" ? 1 : 0, "");
 
             }
         }
