@@ -96,7 +96,7 @@ namespace BankServer
                 try
                 {
                     string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    lock (sync) answer = Answer(context.Request.Url.Segments.Last(), context.Request.Headers["passcode"], JObject.Parse(body));
+                    lock (sync) answer = Answer(context.Request.Url.Segments.Last(), context.Request.Headers["passcode"], Parse(body));
                 }
                 catch (Exception ex)
                 {
@@ -113,7 +113,7 @@ namespace BankServer
         private JObject Answer(string function, string passcode, JObject exchange)
         {
             string jsonString = (string)exchange["jsonString"];
-            JObject request = JObject.Parse(jsonString);
+            JObject request = Parse(jsonString);
             string urn = (string)request["urn"];
             if (Sha256(jsonString + passcode + "_" + urn + "_" + (string)request["requestTime"]) != (string)exchange["hashValue"])
             {
@@ -239,6 +239,12 @@ namespace BankServer
                 ["balance"] = l.balance, ["remarks"] = l.remarks, ["chequeNo"] = "", ["transactionId"] = l.transactionId
             }));
             return Success(new JObject { ["accountNo"] = accountNo, ["records"] = records }, "Statement");
+        }
+
+        // requestTime is hashed as it was sent: not read as a date
+        private static JObject Parse(string json)
+        {
+            return JsonConvert.DeserializeObject<JObject>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
         }
 
         private static JObject Success(JObject jsonString, string message)
