@@ -43,6 +43,7 @@ namespace BankIntegrations.Tests
             // as PerformTransaction joins them, for the jobs that a window starts
             BankIntegrationsClass.con = new ConnectedBankingDataLayer.ConnectedBankingDataLayer("RPOS7", false);
             BankIntegrationsClass.sm = new SQLModel("RPOS7", "trac");
+            File.Delete(BankIntegrationsClass.con.getTracLogPath());
             Bank = new BankServer.BankServer(BankServer.BankServer.DefaultPrefix, new Dictionary<string, decimal> { ["ACC1"] = 10000m, ["ACC2"] = 500m });
             Bank.Start();
         }

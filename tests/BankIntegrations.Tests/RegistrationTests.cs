@@ -76,5 +76,17 @@ namespace BankIntegrations.Tests
             Assert.Contains("Alert Account Creation is not completed properly", RegisterAtBank().message);
             Assert.Equal(1, BankCalls("RegistrationAPI"));
         }
+
+        [Fact]
+        public void MapLicenseHandsTheShopsLicenceToTheAddonTool()
+        {
+            Licensed();
+
+            BankIntegrationsClass.sm.CallAddonLicenseForUserMapping(1);
+
+            string request = File.ReadAllText(BankIntegrationsClass.con.getTracLogPath());
+            Assert.Contains("\"orderno\": \"RAD0001\"", request);
+            Assert.Contains("\"addonskucode\": \"732\"", request);
+        }
     }
 }
