@@ -611,7 +611,7 @@ namespace bankintegrations
                 errorhandler.WriteErrordata(ex.Message, "DeleteRegistrationDetails", "400", "");
             }
         }
-        public void DeRegistration(InputData Id)
+        public Outputstatus DeRegistration(InputData Id)
         {
             string s;
             Errorhandler errorhandler = new Errorhandler();
@@ -623,6 +623,7 @@ namespace bankintegrations
                 {
                     s = "update accconbankuserdtl set registration_state=0 where bankid=" + Id.bankId + " and corpId='" + SqlText(Id.corpId) + "' and userId = '" + SqlText(Id.userId) + "' ";
                     BankIntegrationsClass.sm.ExecuteStmts(s, "trac");
+                    return jsonres;
                 }
                 else
                 {
@@ -634,6 +635,7 @@ namespace bankintegrations
             catch (Exception ex)
             {
                 errorhandler.WriteErrordata(ex.Message, "DeleteRegistrationDetails", "400", "");
+                return (errorhandler.ErrorJson(ex.Message, "400", "failure"));
             }
         }
 

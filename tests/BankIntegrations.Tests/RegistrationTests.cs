@@ -31,12 +31,15 @@ namespace BankIntegrations.Tests
         }
 
         [Fact]
-        public void DeregistrationEndsItAtTheBankAndInTheRow()
+        public void DeregistrationEndsItAtTheBankAndInTheRowOrAnswersTheRefusal()
         {
             Licensed();
-            RegisterAtBank();
 
-            new BankIntegrationsClass().PerformTransaction(Input(APITypes.APIDeRegistration));
+            Assert.Equal("400", new BankIntegrationsClass().PerformTransaction(Input(APITypes.APIDeRegistration)).code);
+            Assert.Equal("2", Value("select registration_state from accconbankuserdtl"));
+
+            RegisterAtBank();
+            Assert.Equal("200", new BankIntegrationsClass().PerformTransaction(Input(APITypes.APIDeRegistration)).code);
 
             Assert.Equal("401", Services.APICall(Input(APITypes.APIRegistrationStatus)).code);
             Assert.Equal("0", Value("select registration_state from accconbankuserdtl"));

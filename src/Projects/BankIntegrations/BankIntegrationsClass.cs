@@ -473,7 +473,7 @@ namespace BankIntegrations
                         }
                         else
                         {
-                            serv.DeRegistration(Id);
+                            opstatus = serv.DeRegistration(Id);
                         }
                         break;
 
