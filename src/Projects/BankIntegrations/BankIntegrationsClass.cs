@@ -13,7 +13,7 @@ namespace BankIntegrations
 {
     public class BankIntegrationsClass
     {
-        public static  bool Notclosed;
+        public static volatile bool Notclosed;
         public static bool IsUserMapClicked;
         public BankIntegrationsClass()
         {
@@ -382,6 +382,7 @@ namespace BankIntegrations
             }
             catch (Exception ex)
             {
+                Notclosed = false;
                 Ehndlr.WriteErrordata(ex.Message, "ShowBankStmt", "400", "");
             }
         }
@@ -435,11 +436,11 @@ namespace BankIntegrations
             Utils.Errorhandler Ehndlr = new Utils.Errorhandler();
             Model.Outputstatus opstatus = new Model.Outputstatus();
             Services serv = new Services();
+            Thread fetchbankstatus = new Thread(ShowBankStatus);
 
             try
             {
                 Notclosed = true;
-                Thread fetchbankstatus = new Thread(ShowBankStatus);
                 fetchbankstatus.SetApartmentState(ApartmentState.STA);
                 switch (Id.apitype)
                 {
@@ -532,6 +533,7 @@ namespace BankIntegrations
             }
             catch (Exception ex)
             {
+                fetchbankstatus.Abort();
                 Ehndlr.WriteErrordata(ex.Message, "ProcessBankStatus", "400", "");
                 return Ehndlr.ErrorJson(ex.Message, "400", "failure");
             }

@@ -37,7 +37,8 @@ namespace BankIntegrations {
                 dispatcherTimer.Tick += MyTimer_Tick;
                 duration = TimeSpan.FromMinutes(15);
                 timerStart = System.DateTime.Now;
-                dispatcherTimer.Start();
+                this.Loaded += (sender, e) => dispatcherTimer.Start();
+                this.Unloaded += (sender, e) => dispatcherTimer.Stop();
                 this.InitializeComponent();
             }
             catch (System.Exception ex)
