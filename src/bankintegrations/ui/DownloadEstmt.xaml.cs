@@ -33,7 +33,7 @@ namespace BankIntegrations {
                     {
                         listBankName.Items.Add(dtbankname.Rows[barows][0].ToString());
                     }
-                    DtpTodate.Text = System.DateTime.Now.ToString("MM/dd/yy");
+                    DtpTodate.SelectedDate = System.DateTime.Now;
                     listBankName.SelectedValue = dtbankname.Rows[0][0].ToString();
 
                     sqlstring = "select max(valuedate) lastdwnlddate from accconbankestmt";
@@ -41,7 +41,7 @@ namespace BankIntegrations {
                     if (dtlastdwnloaddate.Rows.Count > 0 && dtlastdwnloaddate.Rows[0][0] != System.DBNull.Value)
                     {
                         lblDwnldDate.Text = System.Convert.ToDateTime(dtlastdwnloaddate.Rows[0][0]).ToString("MM/dd/yy");
-                        DtpFromdate.Text = System.Convert.ToDateTime(dtlastdwnloaddate.Rows[0][0]).ToString("MM/dd/yy");
+                        DtpFromdate.SelectedDate = System.Convert.ToDateTime(dtlastdwnloaddate.Rows[0][0]);
                     }
                     else
                     {
@@ -72,8 +72,8 @@ namespace BankIntegrations {
             try
             {
                 Params = (Model.BankStmtParams)(sender as System.Windows.Controls.Button).Tag;
-                string fromdate = formatdatestring(System.Convert.ToDateTime(DtpFromdate.Text).ToString("MM/dd/yy"));
-                string todate = formatdatestring(System.Convert.ToDateTime(DtpTodate.Text).ToString("MM/dd/yy"));
+                string fromdate = formatdatestring(System.Convert.ToDateTime(DtpFromdate.Text).ToString("MM/dd/yy", System.Globalization.CultureInfo.InvariantCulture));
+                string todate = formatdatestring(System.Convert.ToDateTime(DtpTodate.Text).ToString("MM/dd/yy", System.Globalization.CultureInfo.InvariantCulture));
                 string bankledgercode = GetBankLedgercode(listBankName.Text);
 
                 // Get Declared Maximum Days of Download Statement Limit from Parameters
@@ -90,7 +90,8 @@ namespace BankIntegrations {
                         {
                             currentdate = dt.ToString("dd-MM-yyyy", System.Globalization.CultureInfo.InvariantCulture);
                             string selectstmt = "select top 1 acbl.bankid,acbl.corpid,acbl.userid,acbl.accountno,acbl.bankledgercode,acbu.urn from accconbankledgermapping acbl " +
-                                                "join accconbankuserdtl acbu on acbl.bankid=acbu.bankid and acbu.userid=acbl.userid and acbu.corpid=acbl.corpid ";
+                                                "join accconbankuserdtl acbu on acbl.bankid=acbu.bankid and acbu.userid=acbl.userid and acbu.corpid=acbl.corpid " +
+                                                "where acbl.bankledgercode=" + System.Convert.ToInt32(bankledgercode);
                             System.Data.DataTable dt_bank_user_dtl = BankIntegrationsClass.sm.fetchDataTable(selectstmt, "trac");
 
                             inputdata.bankId = System.Convert.ToInt32(dt_bank_user_dtl.Rows[0][0].ToString());
