@@ -51,6 +51,7 @@ namespace BankIntegrations
                 if (Empid == "" || Empid == null)
                 {
                     BankIntegrationsClass.ProcessSmartMsgBox("Registration", "Employee license is not available", 0, "");
+                    return;
                 }
                 string Bankledgercode = GetBankcode(listBankLedger.Text);
                 int Privilegecode = GetPrivilegeCode(chkAutoBrs.IsChecked.Value, chkPayment.IsChecked.Value);
@@ -71,8 +72,10 @@ namespace BankIntegrations
                         var regstate = CheckDataAlreadyExist(txtBankCorpId.Text, txtBankUserId.Text, urn, txtAccountNo.Text, txtIfscCode.Text, listBankLedger.Text, Convert.ToInt32(Empid));
                         if (regstate == null)
                         {
-                            if (InsertNewRegistrationDetails(Input_Json.bankId, txtBankCorpId.Text.ToString(), txtBankUserId.Text.ToString(), txtBankAliasId.Text.ToString(), urn, Bankledgercode, txtAccountNo.Text.ToString(), txtIfscCode.Text.ToString(), Empid, Privilegecode, regstate) == "success")
+                            var Registrationlog = InsertNewRegistrationDetails(Input_Json.bankId, txtBankCorpId.Text.ToString(), txtBankUserId.Text.ToString(), txtBankAliasId.Text.ToString(), urn, Bankledgercode, txtAccountNo.Text.ToString(), txtIfscCode.Text.ToString(), Empid, Privilegecode, regstate);
+                            if (Registrationlog != "success")
                             {
+                                throw new ArgumentException(Registrationlog);
                             }
                         }
                     }
@@ -80,7 +83,11 @@ namespace BankIntegrations
 
                     {
                         string regstate = "1";
-                        var Registrationlog = InsertNewRegistrationDetails(Input_Json.bankId, txtBankCorpId.Text, txtBankUserId.Text, txtBankAliasId.Text, urn, Bankledgercode, txtAccountNo.Text, txtIfscCode.Text, Empid, Privilegecode, regstate) == "success" ;
+                        var Registrationlog = InsertNewRegistrationDetails(Input_Json.bankId, txtBankCorpId.Text, txtBankUserId.Text, txtBankAliasId.Text, urn, Bankledgercode, txtAccountNo.Text, txtIfscCode.Text, Empid, Privilegecode, regstate);
+                        if (Registrationlog != "success")
+                        {
+                            throw new ArgumentException(Registrationlog);
+                        }
                     }
 
                     bankintegrations.Services.UpdateRegistrationStatus(Input_Json.BaseProduct);
