@@ -272,7 +272,7 @@ namespace bankintegrations
             }
             catch (Exception ex)
             {
-                op = ex.Message;
+                op = "";
                 errorhandler.WriteErrordata(ex.Message, "GetPropertyValue", "400", "");
             }
             return (op);
@@ -752,7 +752,7 @@ namespace bankintegrations
         public bool IsNumberKey(Key key)
         {
             long number;
-            if (Int64.TryParse(key.ToString().Substring(key.ToString().Length - 1), out number))
+            if ((key >= Key.D0 && key <= Key.D9 || key >= Key.NumPad0 && key <= Key.NumPad9) && Int64.TryParse(key.ToString().Substring(key.ToString().Length - 1), out number))
             { return true; }
             return false;
         }
