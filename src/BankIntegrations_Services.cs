@@ -751,8 +751,7 @@ namespace bankintegrations
 
         public bool IsNumberKey(Key key)
         {
-            long number;
-            if ((key >= Key.D0 && key <= Key.D9 || key >= Key.NumPad0 && key <= Key.NumPad9) && Int64.TryParse(key.ToString().Substring(key.ToString().Length - 1), out number))
+            if ((key >= Key.D0 && key <= Key.D9) || (key >= Key.NumPad0 && key <= Key.NumPad9))
             { return true; }
             return false;
         }
