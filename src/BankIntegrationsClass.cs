@@ -40,9 +40,9 @@ namespace BankIntegrations
                 if (serv.CheckDLLmismatch(Id.dbVersion))
                 {
                     serv.DeRegisterUnmappedUsers(Id);
-                    if (Convert.ToInt32(sm.fetchData("select isnull(registration_state,0) from accconbankuserdtl where bankid=" + Id.bankId + " and corpId='" + (Id.corpId ?? "").Replace("'", "''") + "' and userid='" + (Id.userId ?? "").Replace("'", "''") + "' and emp_id=" + Id.empId ?? "", "trac")) != 2 &&
-                            Id.apitype != 1 &&
-                            Id.apitype != 3)
+                    if (Convert.ToInt32(sm.fetchData("select isnull(registration_state,0) from accconbankuserdtl where bankid=" + Id.bankId + " and corpId='" + (Id.corpId ?? "").Replace("'", "''") + "' and userid='" + (Id.userId ?? "").Replace("'", "''") + "' and emp_id=" + Id.empId ?? "", "trac")) != (int)StatusCodes.Registered &&
+                            Id.apitype != APITypes.APIRegistration &&
+                            Id.apitype != APITypes.APIRegistrationStatus)
                     {
                         ProcessSmartMsgBox("Not a registered User", "APITYPE - " + Id.apitype + " - " + Id.userId + " is either deregistered or Employee Id: " +
                         Id.empId + " mapping details not found.", 0, "");
@@ -51,22 +51,22 @@ namespace BankIntegrations
                     switch (Id.apitype)
                     {
                         //Load dashboard
-                        case 1:
+                        case APITypes.APIRegistration:
                             rdp.bankId = Id.bankId;
                             rdp.baseProduct = Id.BaseProduct;
                             opstatus = ProcessRegistrationDashboard(rdp);
 
                             break;
 
-                        case 2:  //Deregistartion
+                        case APITypes.APIDeRegistration:  //Deregistartion
                             opstatus = ProcessBankStatus(Id, bsr);
                             break;
 
-                        case 3: //User Registration
+                        case APITypes.APIRegistrationStatus: //User Registration
                             opstatus = ProcessBankStatus(Id, bsr);
                             break;
 
-                        case 4: //Process OTP: Validation of User - Registration with security device
+                        case APITypes.APIOtpGeneration: //Process OTP: Validation of User - Registration with security device
 
                             if (Convert.ToInt32(sm.fetchData("select isnull(msqm_tran_slno, 0) from med_seq_mast where msqm_tran_type = 'OTPINIT'", "trac")) == 0)
                             {
@@ -92,19 +92,19 @@ namespace BankIntegrations
                                 ProcessSmartMsgBox("OTP Initiation", "OTP cannot be initiated as already another OTP is initiated for a transaction.", 0, "");
                             break;
 
-                        case 5: //Process payment transaction status
+                        case APITypes.APITransactionInitiation: //Process payment transaction status
                             opstatus = Services.APICall(Id);
                             break;
 
-                        case 6: //Process payment transaction status
+                        case APITypes.APITransactionStatus: //Process payment transaction status
                             opstatus = ProcessBankStatus(Id, bsr);
                             break;
 
-                        case 7: //Ledger Balance
+                        case APITypes.APIBalanceStatus: //Ledger Balance
                             opstatus = ProcessBankStatus(Id, bsr);
                             break;
 
-                        case 8: //Ledger Statement    
+                        case APITypes.APIBankStatement: //Ledger Statement    
                             bsr.bankId = Id.bankId;
                             bsr.baseProduct = Id.BaseProduct;
                             bsr.empId = Id.empId;
@@ -444,19 +444,19 @@ namespace BankIntegrations
                 fetchbankstatus.SetApartmentState(ApartmentState.STA);
                 switch (Id.apitype)
                 {
-                    case 3:
+                    case APITypes.APIRegistrationStatus:
                         Id.lbldesc = "Fetching Registration Status from Bank Server ... Please wait...";
                         break;
-                    case 5:
+                    case APITypes.APITransactionInitiation:
                         Id.lbldesc = "Connecting to Bank Server ... Please wait...";
                         break;
-                    case 6:
+                    case APITypes.APITransactionStatus:
                         Id.lbldesc = "Fetching Transaction Status from Bank Server ... Please wait...";
                         break;
-                    case 7:
+                    case APITypes.APIBalanceStatus:
                         Id.lbldesc = "Fetching Bank Balance from Bank Server ... Please wait...";
                         break;
-                    case 8:
+                    case APITypes.APIBankStatement:
                         Id.lbldesc = "Fetching Bank Statement from Bank Server ... Please wait...";
                         break;
                     default:
@@ -467,7 +467,7 @@ namespace BankIntegrations
 
                 switch (Id.apitype)
                 {
-                    case 2:  //Deregistartion
+                    case APITypes.APIDeRegistration:  //Deregistartion
                         if (Id.isdelete == true)
                         {
                             serv.DeleteRegistrationDetails(Id);
@@ -478,16 +478,16 @@ namespace BankIntegrations
                         }
                         break;
 
-                    case 3: //User Registration
+                    case APITypes.APIRegistrationStatus: //User Registration
 
                         opstatus = Services.APICall(Id);
 
                         break;
 
-                    case 5: //Process payment transaction status
+                    case APITypes.APITransactionInitiation: //Process payment transaction status
                         opstatus = Services.ProcessTransaction(Id.otp);
                         break;
-                    case 6: //Process payment transaction status
+                    case APITypes.APITransactionStatus: //Process payment transaction status
 
                         var SQLStmt = "select uniqueid,bulkid,acbl.corpId,acbl.userId,urn,acbl.bankid from AccVoucherBeneficiaryDtl avbd join accconbankledgermapping acbl on avbd.BankLedgerCode = acbl.bankledgercode join accconbankuserdtl acbu on acbu.corpid = acbl.corpid and acbu.userid = acbl.userid and acbu.bankid = acbl.bankid" + 
                                         " where isnull(avbd.uniqueid, '')<> ''" +
@@ -507,7 +507,7 @@ namespace BankIntegrations
                         }
                         break;
 
-                    case 7: //Ledger Balance
+                    case APITypes.APIBalanceStatus: //Ledger Balance
                         opstatus = Services.APICall(Id);
                         if (opstatus.code == "200")
                         {
@@ -515,7 +515,7 @@ namespace BankIntegrations
                         }
                         break;
 
-                    case 8: //Bank Statement 
+                    case APITypes.APIBankStatement: //Bank Statement 
                         opstatus = Services.APICall(Id);
                         if (opstatus.code == "200")
                         {

@@ -78,7 +78,7 @@ namespace bankintegrations
             {
                 switch (Id.apitype)
                 {
-                    case 1:
+                    case APITypes.APIRegistration:
                         return new Registration
                         {
                             corpId = Id.corpId,
@@ -87,7 +87,7 @@ namespace bankintegrations
                             urn = Id.urn,
                             aliasId = Id.aliasId
                         };
-                    case 2:
+                    case APITypes.APIDeRegistration:
                         return new DeRegistration
                         {
                             corpId = Id.corpId,
@@ -95,7 +95,7 @@ namespace bankintegrations
                             requestTime = Id.requestTime,
                             urn = Id.urn
                         };
-                    case 3:
+                    case APITypes.APIRegistrationStatus:
                         return new Registrationresponse
                         {
                             corpId = Id.corpId,
@@ -104,7 +104,7 @@ namespace bankintegrations
                             urn = Id.urn,
                             aliasId = Id.aliasId
                         };
-                    case 4:
+                    case APITypes.APIOtpGeneration:
                         return new GenOTP
                         {
                             corpId = Id.corpId,
@@ -117,7 +117,7 @@ namespace bankintegrations
                             bulkId = Id.bulkId,
                             resendOTP = Id.resendOTP
                         };
-                    case 5:
+                    case APITypes.APITransactionInitiation:
                         return new Transaction
                         {
                             corpId = Id.corpId,
@@ -137,7 +137,7 @@ namespace bankintegrations
                             otp = Id.otp,
                             customerInduced = Id.customerInduced
                         };
-                    case 6:
+                    case APITypes.APITransactionStatus:
                         return new TransactionStatus
                         {
                             corpId = Id.corpId,
@@ -146,7 +146,7 @@ namespace bankintegrations
                             requestTime = Id.requestTime,
                             uniqueId = Id.uniqueId
                         };
-                    case 7:
+                    case APITypes.APIBalanceStatus:
                         return new BalanceInquiry
                         {
                             corpId = Id.corpId,
@@ -155,7 +155,7 @@ namespace bankintegrations
                             urn = Id.urn,
                             accountNo = Id.accountNo
                         };
-                    case 8:
+                    case APITypes.APIBankStatement:
                         return new BankStatement
                         {
                             corpId = Id.corpId,
@@ -356,15 +356,15 @@ namespace bankintegrations
                                 inputData.otp = "";
                                 inputData.customerInduced = "N";
                             }
-                            inputData.apitype = 5;
+                            inputData.apitype = APITypes.APITransactionInitiation;
                             outputstatus = APICall(inputData);
                             if (outputstatus.code == "200")
                             {
                                 inputData.accountNo = inputData.debitAcc;
-                                inputData.apitype = 7;/*Balance Inquiry Transaction*/
+                                inputData.apitype = APITypes.APIBalanceStatus;/*Balance Inquiry Transaction*/
                                 outputstatus = APICall(inputData);
                                 UpdateTransactionStatus(inputData.uniqueId,"PENDING","");
-                                inputData.apitype = 6;/*Transaction Inquiry Transaction*/
+                                inputData.apitype = APITypes.APITransactionStatus;/*Transaction Inquiry Transaction*/
                                 BankIntegrationsClass.ProcessBankStatus(inputData, BSM);/*Transaction Inquiry Transaction*/
                                 if (outputstatus.code == "200")
                                 {
@@ -444,18 +444,18 @@ namespace bankintegrations
                         inputData.urn = dt.Rows[i][3].ToString();
                         inputData.aliasId = dt.Rows[i][4].ToString();
                         inputData.regState = Convert.ToInt32(dt.Rows[i][5]);
-                        inputData.apitype = 3;
+                        inputData.apitype = APITypes.APIRegistrationStatus;
                         inputData.BaseProduct = BaseProduct;
-                        if (inputData.regState != 2)
+                        if (inputData.regState != (int)StatusCodes.Registered)
                         {
                             outputstatus = BankIntegrationsClass.ProcessBankStatus(inputData, BSM);
                             switch (outputstatus.code)
                             {
                                 case "200":
-                                    inputData.regState = 2;
+                                    inputData.regState = (int)StatusCodes.Registered;
                                     break;
                                 case "202":
-                                    inputData.regState = 1;
+                                    inputData.regState = (int)StatusCodes.Pending;
                                     break;
                                 case "504":
                                     // Time out,so fetch the value from database and assign it to reg status
@@ -464,7 +464,7 @@ namespace bankintegrations
                                                                                                 "and corpid='" + SqlText(inputData.corpId) + "' and userid='" + SqlText(inputData.userId) + "' and urn='" + SqlText(inputData.urn) + "'", "trac"));
                                     break;
                                 default:
-                                    inputData.regState = 0;
+                                    inputData.regState = (int)StatusCodes.Unregistered;
                                     break;
 
                             }
@@ -586,7 +586,7 @@ namespace bankintegrations
             Errorhandler errorhandler = new Errorhandler();
             try
             {
-                Id.apitype = 3;
+                Id.apitype = APITypes.APIRegistrationStatus;
                 dynamic jsonres = APICall(Id);
                 if (jsonres.code == "208" || jsonres.code == "401")
                 {
@@ -617,7 +617,7 @@ namespace bankintegrations
             Errorhandler errorhandler = new Errorhandler();
             try
             {
-                Id.apitype = 2;
+                Id.apitype = APITypes.APIDeRegistration;
                 dynamic jsonres = APICall(Id);
                 if (jsonres.code == "200")
                 {

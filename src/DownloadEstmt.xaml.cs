@@ -95,7 +95,7 @@ namespace BankIntegrations {
                             System.Data.DataTable dt_bank_user_dtl = BankIntegrationsClass.sm.fetchDataTable(selectstmt, "trac");
 
                             inputdata.bankId = System.Convert.ToInt32(dt_bank_user_dtl.Rows[0][0].ToString());
-                            inputdata.apitype = 8;
+                            inputdata.apitype = Model.APITypes.APIBankStatement;
                             inputdata.BaseProduct = Params.baseProduct;
                             inputdata.corpId = dt_bank_user_dtl.Rows[0][1].ToString();
                             inputdata.userId = dt_bank_user_dtl.Rows[0][2].ToString();

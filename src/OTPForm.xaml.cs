@@ -88,7 +88,7 @@ namespace BankIntegrations {
                 if (pwdOTP.Password.ToString() != "" && pwdOTP.Password.ToString() != null)
                 {
                     inputdata.otp = pwdOTP.Password.ToString();
-                    inputdata.apitype = 5;
+                    inputdata.apitype = Model.APITypes.APITransactionInitiation;
                     this.Dispatcher.Invoke(new System.Action(() => { System.Windows.Window.GetWindow(this.Parent).Close(); }), System.Windows.Threading.DispatcherPriority.Send);
                     BankIntegrationsClass.ProcessBankStatus(inputdata, Params);                  
                     BankIntegrationsClass.sm.ExecuteStmts("update med_seq_mast set msqm_tran_slno = 0 where msqm_tran_type = 'OTPINIT'", "trac");

@@ -310,7 +310,7 @@ namespace BankIntegrations
                         jo["BankLedgerName"] = dr.Field<string>("ledgername");
                         jo["CorporateId"] = dr.Field<string>("corpid");
                         jo["UserId"] = dr.Field<string>("userid");
-                        jo["txtDltDereg"] = Convert.ToInt64(dr["regstate"]) == 0 ? "Delete" : "De-Register";
+                        jo["txtDltDereg"] = Convert.ToInt64(dr["regstate"]) == (int)StatusCodes.Unregistered ? "Delete" : "De-Register";
                         jo["AccountNo"] = dr.Field<string>("Accountno");
                         jo["URN"] = dr.Field<string>("urn");
                         jo["IFSC"] = dr.Field<string>("IFSCcode");
@@ -321,8 +321,8 @@ namespace BankIntegrations
                         jo["baseProduct"] = BaseProduct;
                         string offerURL = sv.GetPropertyValue(Convert.ToInt32(jo["bankId"]), "AccountCreation") + "&USER_ID=" + dr.Field<string>("userid");
                         offerURL = offerURL + "&ORG_ID=" + dr.Field<string>("corpid");
-                        offerURL = Convert.ToInt64(dr["regstate"]) == 1?offerURL:"";
-                        map.Add(new MappingDetails() { BankName = dr.Field<string>("bankname"), CorporateId = dr.Field<string>("corpid"), AccountNo = dr.Field<string>("Accountno"), empid = dr.Field<Int32>("empid"), IFSCCode = dr.Field<string>("IFSCcode"), UserId = dr.Field<string>("userid"), UserJSONData = jo.ToString(), StatudId = Convert.ToInt64(dr["regstate"].ToString()), BankLedger = dr.Field<string>("ledgername"), PromotionURL=offerURL, TxtDltDereg = Convert.ToInt64(dr["regstate"]) == 0 ? "Delete" : "De-Register" });
+                        offerURL = Convert.ToInt64(dr["regstate"]) == (int)StatusCodes.Pending?offerURL:"";
+                        map.Add(new MappingDetails() { BankName = dr.Field<string>("bankname"), CorporateId = dr.Field<string>("corpid"), AccountNo = dr.Field<string>("Accountno"), empid = dr.Field<Int32>("empid"), IFSCCode = dr.Field<string>("IFSCcode"), UserId = dr.Field<string>("userid"), UserJSONData = jo.ToString(), StatudId = Convert.ToInt64(dr["regstate"].ToString()), BankLedger = dr.Field<string>("ledgername"), PromotionURL=offerURL, TxtDltDereg = Convert.ToInt64(dr["regstate"]) == (int)StatusCodes.Unregistered ? "Delete" : "De-Register" });
                     }
                 }
             }
@@ -360,7 +360,7 @@ namespace BankIntegrations
                 inputData.corpId = StrInputData.CorporateId;
                 inputData.userId = StrInputData.UserId;
                 inputData.urn = StrInputData.URN;
-                inputData.apitype = 2;
+                inputData.apitype = APITypes.APIDeRegistration;
                 inputData.bankId = StrInputData.bankId;
                 inputData.BaseProduct = StrInputData.baseProduct;
                 inputData.isdelete = StrInputData.txtDltDereg == "Delete" ? true : false;

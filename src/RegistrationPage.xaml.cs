@@ -63,7 +63,7 @@ namespace BankIntegrations
                 Input_Json.userId = txtBankUserId.Text;
                 Input_Json.aliasId = txtBankAliasId.Text;
                 Input_Json.urn = urn;
-                Input_Json.apitype = 1;
+                Input_Json.apitype = APITypes.APIRegistration;
                 if (txtBankCorpId.IsEnabled || CheckDataAlreadyExist(txtBankCorpId.Text, txtBankUserId.Text, urn, txtAccountNo.Text, txtIfscCode.Text, listBankLedger.Text, Convert.ToInt32(Empid)) == "0")
                 {
                     Incoming_Json = bankintegrations.Services.APICall(Input_Json);
