@@ -191,10 +191,10 @@ namespace BankIntegrations
             try
             {
                 Notclosed = true;
-                Thread fetchbankstmt = new Thread(ShowRegistration);
+                Thread fetchregistration = new Thread(ShowRegistration);
                 sm.fetchDataTable("select ledgername,ledgercode from accledgermaster acl join accgroupmaster acg on acl.groupcode=acg.groupcode where secondarylvl_basegroupcode in (12)","trac");
-                fetchbankstmt.SetApartmentState(ApartmentState.STA);
-                fetchbankstmt.Start(PR);
+                fetchregistration.SetApartmentState(ApartmentState.STA);
+                fetchregistration.Start(PR);
             }
             catch (Exception ex)
             {
@@ -216,13 +216,13 @@ namespace BankIntegrations
             try
             {
                 Notclosed = true;
-                Thread fetchdashboard = new Thread(ShowSmartMsgBox);
+                Thread fetchmsgbox = new Thread(ShowSmartMsgBox);
                 mbp.Header = Header;
                 mbp.Content = Content;
                 mbp.imageType = Imagetype;
                 mbp.videoLink = VideoLink;
-                fetchdashboard.SetApartmentState(ApartmentState.STA);
-                fetchdashboard.Start(mbp);
+                fetchmsgbox.SetApartmentState(ApartmentState.STA);
+                fetchmsgbox.Start(mbp);
             }
             catch (Exception ex)
             {
@@ -389,7 +389,7 @@ namespace BankIntegrations
 
         public static void ShowOTP(object mb)
         {
-            OTPForm otpforward = new OTPForm();
+            OTPForm otpform = new OTPForm();
             Model.InputData Id = new Model.InputData();
             Utils.Errorhandler Ehndlr = new Utils.Errorhandler();
 
@@ -406,14 +406,14 @@ namespace BankIntegrations
                     Title = "Connected Banking Integration",
                     ResizeMode = ResizeMode.NoResize,
                     SizeToContent = SizeToContent.Manual,
-                    Content = otpforward,
+                    Content = otpform,
                     Height = 220,
                     Width = 400,
                     Focusable = true,
                 };
 
-                otpforward.lblResendOTPdesc.Text = Id.OTPDesc;
-                otpforward.lblResend.Tag = Id;
+                otpform.lblResendOTPdesc.Text = Id.OTPDesc;
+                otpform.lblResend.Tag = Id;
 
                 regwindow.Activate();
                 regwindow.Focus();

@@ -45,19 +45,19 @@ namespace bankintegrations
                 ExchangeInput.hashValue = HashUtil.ComputeSha256Hash(ExchangeInput.jsonString + Id.passcode + "_" + Id.urn + "_" + Id.requestTime);
                 postdata = Newtonsoft.Json.JsonConvert.SerializeObject(ExchangeInput);
                 funcLogid = InsertTRACDlllog(functionname, DateTime.Now, postdata);
-                string temp3 = Newtonsoft.Json.JsonConvert.SerializeObject( Services.Post(url, postdata, "application/json", "POST"));
-                dynamic temp2 = JObject.Parse(temp3);
-                if (temp2.code == null)
+                string responsedata = Newtonsoft.Json.JsonConvert.SerializeObject( Services.Post(url, postdata, "application/json", "POST"));
+                dynamic jsonresp = JObject.Parse(responsedata);
+                if (jsonresp.code == null)
                 {
-                    temp2 = JObject.Parse(temp2.jsonString.ToString());
-                    temp2 = JObject.Parse(temp2.status.ToString());
+                    jsonresp = JObject.Parse(jsonresp.jsonString.ToString());
+                    jsonresp = JObject.Parse(jsonresp.status.ToString());
                 }
-                UpdTracDlllog(funcLogid, DateTime.Now, temp3);
-                if (temp2.code != null)
+                UpdTracDlllog(funcLogid, DateTime.Now, responsedata);
+                if (jsonresp.code != null)
                 {
-                    outputstatus.code = Convert.ToString(temp2.code);
-                    outputstatus.message = Convert.ToString(temp2.message);
-                    outputstatus.success = Convert.ToString(temp2.success);
+                    outputstatus.code = Convert.ToString(jsonresp.code);
+                    outputstatus.message = Convert.ToString(jsonresp.message);
+                    outputstatus.success = Convert.ToString(jsonresp.success);
                 }
                 else
                 {
@@ -237,22 +237,22 @@ namespace bankintegrations
             }
             catch (WebException e)
             {
-                string err_Messae = "";
+                string err_Message = "";
                 string err_Code = "400";
                 if (e.Response == null)
                 {
-                    err_Messae =  "Time Out has occurred while connecting Bank Server. Please Try again.";
+                    err_Message =  "Time Out has occurred while connecting Bank Server. Please Try again.";
                     err_Code = "504";
                 }
                 else
                 {
                     using (Stream stream = e.Response.GetResponseStream())
                     {
-                        err_Messae = new StreamReader(stream).ReadToEnd();
+                        err_Message = new StreamReader(stream).ReadToEnd();
                     }
                 }
-                errorhandler.WriteErrordata(err_Messae, "POST", err_Code, "");
-                return (errorhandler.ErrorJson(err_Messae, err_Code, "failure"));
+                errorhandler.WriteErrordata(err_Message, "POST", err_Code, "");
+                return (errorhandler.ErrorJson(err_Message, err_Code, "failure"));
             }
             return resp;
 

@@ -133,20 +133,20 @@ namespace BankIntegrations {
         {
             Model.Outputstatus status = new Model.Outputstatus();
             Utils.Errorhandler err = new Utils.Errorhandler();
-            Model.InputData pV = new Model.InputData();
+            Model.InputData inputdata = new Model.InputData();
 
 
             try
             {
-                pV = (Model.InputData)(sender as System.Windows.Controls.TextBlock).Tag;
-                pV.resendOTP = "true";
+                inputdata = (Model.InputData)(sender as System.Windows.Controls.TextBlock).Tag;
+                inputdata.resendOTP = "true";
                 this.Dispatcher.Invoke(new System.Action(() => { System.Windows.Window.GetWindow(this.Parent).Close(); }), System.Windows.Threading.DispatcherPriority.Send);
-                status = bankintegrations.Services.APICall(pV);
+                status = bankintegrations.Services.APICall(inputdata);
 
                 if(status.code == "200")
                 {
-                    pV.OTPDesc = "OTP is sent again.You can use resend OTP only twice for a transaction.";
-                    BankIntegrationsClass.ProcessOTP(pV);
+                    inputdata.OTPDesc = "OTP is sent again.You can use resend OTP only twice for a transaction.";
+                    BankIntegrationsClass.ProcessOTP(inputdata);
                 }
                 else
                 {

@@ -20,7 +20,7 @@ namespace BankIntegrations
     /// </summary>
     public partial class RegistrationDashBoard : UserControl
     {
-        Services P = new Services();
+        Services services = new Services();
         ObservableCollection<UserDetails> users;
         ObservableCollection<MappingDetails> map;
         JObject jo;
@@ -32,7 +32,7 @@ namespace BankIntegrations
             this.grdUserList.Visibility = System.Windows.Visibility.Collapsed;
             SetLicenseCountData("732");
             SetLicensePageURL("732");
-            url = P.GetPropertyValue(1, "AccountCreation");
+            url = services.GetPropertyValue(1, "AccountCreation");
             Uri ur = new Uri(url); 
             this.linkCreationURL.NavigateUri = ur;
         }
@@ -50,7 +50,7 @@ namespace BankIntegrations
             {
                 SetLicenseCountData("732");
                 SetLicensePageURL("732");
-                url = P.GetPropertyValue(1, "AccountCreation");
+                url = services.GetPropertyValue(1, "AccountCreation");
                 Uri ur = new Uri(url);
                 this.linkCreationURL.NavigateUri = ur;
             }
@@ -60,8 +60,8 @@ namespace BankIntegrations
             Errorhandler eh = new Errorhandler();
             try
             {
-                string FailedCnt = BankIntegrationsClass.sm.fetchData("select count(0) from accledgermaster acl join accgroupmaster acg on acl.groupcode=acg.groupcode where acg.SecondaryLvl_BaseGroupCode=12", "trac");
-                if (FailedCnt != "0")
+                string BankLedgerCnt = BankIntegrationsClass.sm.fetchData("select count(0) from accledgermaster acl join accgroupmaster acg on acl.groupcode=acg.groupcode where acg.SecondaryLvl_BaseGroupCode=12", "trac");
+                if (BankLedgerCnt != "0")
                 {
                     RegistrationParams RP = new RegistrationParams();
                     RegDashbrdParams RDP = new RegDashbrdParams();
@@ -106,8 +106,8 @@ namespace BankIntegrations
                 RP.bankledgername = jo.BankLedgerName;
                 RP.baseProduct = jo.baseProduct;
                  String sql = "select top 1 bankid,privileges from accconbankuserdtl acbu join rsm_employee_master rem on acbu.emp_id=REM_EMP_ID where corpid='" + (RP.corpId ?? "").Replace("'", "''") + "' and userid='" + (RP.userId ?? "").Replace("'", "''") + "' and REM_EMP_USERID='" + (RP.empName ?? "").Replace("'", "''") + "'";
-                DataTable Dttemp = BankIntegrationsClass.sm.fetchDataTable(sql, "trac");
-                RP.privileges = Dttemp.Rows[0][1].ToString();
+                DataTable DtPrivileges = BankIntegrationsClass.sm.fetchDataTable(sql, "trac");
+                RP.privileges = DtPrivileges.Rows[0][1].ToString();
                 this.Dispatcher.Invoke(() => { Window.GetWindow(this.Parent).Close(); }, System.Windows.Threading.DispatcherPriority.Send);
                 BankIntegrationsClass.ProcessRegistration(RP);
             }
@@ -168,7 +168,7 @@ namespace BankIntegrations
             try
             {
                 lblWarningMessage.FontSize = 24;
-                SampleControl.Visibility = System.Windows.Visibility.Collapsed;
+                listUsers.Visibility = System.Windows.Visibility.Collapsed;
                 lblWarningMessage.Visibility = System.Windows.Visibility.Visible;
                 ImgReload.Visibility = System.Windows.Visibility.Collapsed;
                 btnReload.Visibility = System.Windows.Visibility.Collapsed;
@@ -184,7 +184,7 @@ namespace BankIntegrations
                 }
                 else
                 {
-                    SampleControl.Visibility = System.Windows.Visibility.Collapsed;
+                    listUsers.Visibility = System.Windows.Visibility.Collapsed;
                     lblWarningMessage.Text = ROP.code=="400"?"Unable to reach Connect Server.Please try again.":ROP.message;
                     lblWarningMessage.Visibility = System.Windows.Visibility.Visible;
                     lblWarningMessage.FontSize = 24;
@@ -203,7 +203,7 @@ namespace BankIntegrations
             Errorhandler eh = new Errorhandler();
             try
             {
-                url = P.GetPropertyValue(1, "AccountCreation");
+                url = services.GetPropertyValue(1, "AccountCreation");
                 Uri ur = new Uri(url);
                 this.linkCreationURL.NavigateUri = ur;
                 users = new ObservableCollection<UserDetails>();
@@ -220,18 +220,18 @@ namespace BankIntegrations
                         map = GetMappedBankingDtl(StrBankId, empid, BaseProduct);
                         users.Add(new UserDetails() { Name = empname,UserId=Convert.ToInt64(empid), UserDtlData = map });
                     }
-                    SampleControl.Visibility = System.Windows.Visibility.Visible;
+                    listUsers.Visibility = System.Windows.Visibility.Visible;
                     lblWarningMessage.Visibility = System.Windows.Visibility.Hidden;
                 }
                 else
                 {
-                    SampleControl.Visibility = System.Windows.Visibility.Collapsed;
+                    listUsers.Visibility = System.Windows.Visibility.Collapsed;
                     lblWarningMessage.Text = "You have not activated/purchased the license for Evvevo - Bank Integration.Activate and proceed.";
                     lblWarningMessage.Visibility = System.Windows.Visibility.Visible;
                     lblWarningMessage.FontSize = 24;
                     ImgReload.Visibility = System.Windows.Visibility.Visible;
                 }
-                SampleControl.ItemsSource = users;
+                listUsers.ItemsSource = users;
                 this.grdUserList.Visibility = System.Windows.Visibility.Visible;
             }
             catch (Exception ee)
@@ -322,7 +322,7 @@ namespace BankIntegrations
                         string offerURL = sv.GetPropertyValue(Convert.ToInt32(jo["bankId"]), "AccountCreation") + "&USER_ID=" + dr.Field<string>("userid");
                         offerURL = offerURL + "&ORG_ID=" + dr.Field<string>("corpid");
                         offerURL = Convert.ToInt64(dr["regstate"]) == (int)StatusCodes.Pending?offerURL:"";
-                        map.Add(new MappingDetails() { BankName = dr.Field<string>("bankname"), CorporateId = dr.Field<string>("corpid"), AccountNo = dr.Field<string>("Accountno"), empid = dr.Field<Int32>("empid"), IFSCCode = dr.Field<string>("IFSCcode"), UserId = dr.Field<string>("userid"), UserJSONData = jo.ToString(), StatudId = Convert.ToInt64(dr["regstate"].ToString()), BankLedger = dr.Field<string>("ledgername"), PromotionURL=offerURL, TxtDltDereg = Convert.ToInt64(dr["regstate"]) == (int)StatusCodes.Unregistered ? "Delete" : "De-Register" });
+                        map.Add(new MappingDetails() { BankName = dr.Field<string>("bankname"), CorporateId = dr.Field<string>("corpid"), AccountNo = dr.Field<string>("Accountno"), empid = dr.Field<Int32>("empid"), IFSCCode = dr.Field<string>("IFSCcode"), UserId = dr.Field<string>("userid"), UserJSONData = jo.ToString(), StatusId = Convert.ToInt64(dr["regstate"].ToString()), BankLedger = dr.Field<string>("ledgername"), PromotionURL=offerURL, TxtDltDereg = Convert.ToInt64(dr["regstate"]) == (int)StatusCodes.Unregistered ? "Delete" : "De-Register" });
                     }
                 }
             }
@@ -347,7 +347,7 @@ namespace BankIntegrations
 
         private void btnUserDelete_Click(object sender, RoutedEventArgs e)
         {
-            RegistrationPage obj = new RegistrationPage();
+            RegistrationPage registerpage = new RegistrationPage();
             InputData inputData = new InputData();
             Errorhandler eh = new Errorhandler();
             BankIntegrationsClass bc = new BankIntegrationsClass();
@@ -375,7 +375,7 @@ namespace BankIntegrations
                     dynamic APIResult = Services.APICall(inputData);
                     if (APIResult.code == "200")
                     {
-                        obj.UpdateRegistrationDetails(inputData.bankId, StrInputData.CorporateId.ToString(), StrInputData.UserId.ToString(), StrInputData.URN.ToString(), "0");
+                        registerpage.UpdateRegistrationDetails(inputData.bankId, StrInputData.CorporateId.ToString(), StrInputData.UserId.ToString(), StrInputData.URN.ToString(), "0");
                         cmdOk_Click(null, null);
                         BankIntegrationsClass.ProcessSmartMsgBox("De-Registration", "User Details deregistered Successfully", 1, "");
                     }

@@ -39,7 +39,7 @@ namespace BankIntegrations
             Outputstatus Incoming_Json = new Outputstatus();
             InputData Input_Json = new InputData();
             RegistrationParams item = new RegistrationParams();
-            RegDashbrdParams kita = new RegDashbrdParams();
+            RegDashbrdParams RDP = new RegDashbrdParams();
 
             try
             {
@@ -112,13 +112,13 @@ namespace BankIntegrations
                     BankIntegrationsClass.ProcessSmartMsgBox("Registration", "User Details Updated Successfully", 1, "");
                 }
                 item = (RegistrationParams)(sender as Button).Tag;
-                kita.bankId = item.bankId;
-                kita.baseProduct = item.baseProduct;
+                RDP.bankId = item.bankId;
+                RDP.baseProduct = item.baseProduct;
                 this.Dispatcher.Invoke((Action)(() =>
                 {
                     Window.GetWindow(Parent).Close();
                 }), DispatcherPriority.Send);
-                BankIntegrationsClass.ProcessRegistrationDashboard(kita);
+                BankIntegrationsClass.ProcessRegistrationDashboard(RDP);
             }
             catch (Exception ex)
             {
@@ -274,8 +274,8 @@ namespace BankIntegrations
         }
         private void txtBankCorpId_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            Services objec = new Services();
-            e.Handled = (!objec.IsAlphaKey(e.Key) && !objec.IsActionKey(e.Key) && !objec.IsNumberKey(e.Key));
+            Services services = new Services();
+            e.Handled = (!services.IsAlphaKey(e.Key) && !services.IsActionKey(e.Key) && !services.IsNumberKey(e.Key));
             if (e.Key == System.Windows.Input.Key.Enter)
             {
                 txtBankUserId.Focus();
@@ -284,8 +284,8 @@ namespace BankIntegrations
 
         private void txtBankUserId_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            Services objec = new Services();
-            e.Handled = (!objec.IsAlphaKey(e.Key) && !objec.IsActionKey(e.Key) && !objec.IsNumberKey(e.Key));
+            Services services = new Services();
+            e.Handled = (!services.IsAlphaKey(e.Key) && !services.IsActionKey(e.Key) && !services.IsNumberKey(e.Key));
             if (e.Key == System.Windows.Input.Key.Enter)
             {
                 txtBankAliasId.Focus();
@@ -294,8 +294,8 @@ namespace BankIntegrations
 
         private void txtBankAliasId_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            Services objec = new Services();
-            e.Handled = (!objec.IsAlphaKey(e.Key) && !objec.IsActionKey(e.Key) && !objec.IsNumberKey(e.Key));
+            Services services = new Services();
+            e.Handled = (!services.IsAlphaKey(e.Key) && !services.IsActionKey(e.Key) && !services.IsNumberKey(e.Key));
             if (e.Key == System.Windows.Input.Key.Enter)
             {
                 txtAccountNo.Focus();
@@ -304,8 +304,8 @@ namespace BankIntegrations
 
         private void txtAccountNo_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            Services objec = new Services();
-            e.Handled = (!objec.IsAlphaKey(e.Key) && !objec.IsActionKey(e.Key) && !objec.IsNumberKey(e.Key));
+            Services services = new Services();
+            e.Handled = (!services.IsAlphaKey(e.Key) && !services.IsActionKey(e.Key) && !services.IsNumberKey(e.Key));
             if (e.Key == System.Windows.Input.Key.Enter)
             {
                 txtIfscCode.Focus();
@@ -314,8 +314,8 @@ namespace BankIntegrations
 
         private void txtIfscCode_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            Services objec = new Services();
-            e.Handled = (!objec.IsAlphaKey(e.Key) && !objec.IsActionKey(e.Key) && !objec.IsNumberKey(e.Key));
+            Services services = new Services();
+            e.Handled = (!services.IsAlphaKey(e.Key) && !services.IsActionKey(e.Key) && !services.IsNumberKey(e.Key));
             if (e.Key == System.Windows.Input.Key.Enter)
             {
                 btnRegister.Focus();
@@ -324,19 +324,19 @@ namespace BankIntegrations
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            RegDashbrdParams kita = new RegDashbrdParams();
+            RegDashbrdParams RDP = new RegDashbrdParams();
             RegistrationParams item = new RegistrationParams();
             Errorhandler Errorlog = new Errorhandler();
             try
             {
                 item = (RegistrationParams)(sender as Button).Tag;
-                kita.bankId = item.bankId;
-                kita.baseProduct = item.baseProduct;
+                RDP.bankId = item.bankId;
+                RDP.baseProduct = item.baseProduct;
                 this.Dispatcher.Invoke((Action)(() =>
                 {
                     Window.GetWindow(Parent).Close();
                 }), DispatcherPriority.Send);
-                BankIntegrationsClass.ProcessRegistrationDashboard(kita);
+                BankIntegrationsClass.ProcessRegistrationDashboard(RDP);
             }
             catch (Exception ex)
             {

@@ -26,7 +26,7 @@ namespace BankIntegrations.Model
         public string BankLedger { get; set; }
         public string UserJSONData { get; set; }
 
-        public long StatudId { get; set; }
+        public long StatusId { get; set; }
 
         public string PromotionURL { get; set; }
 
@@ -36,7 +36,7 @@ namespace BankIntegrations.Model
         {
             get
             {
-                return Enum.GetName(typeof(StatusCodes), this.StatudId);
+                return Enum.GetName(typeof(StatusCodes), this.StatusId);
             }
         }
 
@@ -44,7 +44,7 @@ namespace BankIntegrations.Model
         {
             get
             {
-                return Enum.GetName(typeof(StatusCodesColors), this.StatudId);
+                return Enum.GetName(typeof(StatusCodesColors), this.StatusId);
             }
         }
     }

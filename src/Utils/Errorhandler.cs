@@ -6,9 +6,9 @@ namespace BankIntegrations.Utils
 {
     class Errorhandler
     {
-        public Outputstatus ErrorJson(string errormessage, string errorcode = "400", string sucess = "failure")
+        public Outputstatus ErrorJson(string errormessage, string errorcode = "400", string success = "failure")
         {
-            return new Outputstatus { code = errorcode, message = errormessage, success = sucess };
+            return new Outputstatus { code = errorcode, message = errormessage, success = success };
         }
 
         public void WriteErrordata(string message, string functionname = "", string errorcode = "400", string filename = "")
