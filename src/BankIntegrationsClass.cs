@@ -601,8 +601,7 @@ namespace BankIntegrations
 
         public static void ShowDashboard(object mb)
         {
-            Model.RegDashbrdParams PR = new Model.RegDashbrdParams();
-            PR = (Model.RegDashbrdParams)mb;
+            Model.RegDashbrdParams PR = (Model.RegDashbrdParams)mb;
             Utils.Errorhandler Ehndlr = new Utils.Errorhandler();
             
             try

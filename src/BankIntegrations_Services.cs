@@ -186,8 +186,7 @@ namespace bankintegrations
             Errorhandler errorhandler = new Errorhandler();
             try
             {
-                string name = GetPropertyValue(bankId, type.ToString());
-                return name;
+                return GetPropertyValue(bankId, type.ToString());
             }
             catch (Exception ex)
             {
@@ -198,7 +197,6 @@ namespace bankintegrations
         private static object Post(string url, string data, string contentType = "application/json", string method = "POST")
         {
             Errorhandler errorhandler = new Errorhandler();
-            Services sv = new Services();
             dynamic resp = "";
             try
             {
@@ -230,7 +228,7 @@ namespace bankintegrations
                         using (StreamReader streamReader = new StreamReader(stream))
                         {
 
-                            resp = Newtonsoft.Json.JsonConvert.DeserializeObject<Object>(streamReader.ReadToEnd().ToString());
+                            resp = Newtonsoft.Json.JsonConvert.DeserializeObject<Object>(streamReader.ReadToEnd());
                         }
                     }
                 }
@@ -285,7 +283,7 @@ namespace bankintegrations
             {
                 string s = "insert into TracDLLLog (FunctionName,InputDateAndTime,InputParameters,TS,SystemName) values ('"
                             + SqlText(Functionname) + "','" + InputDateandTime.ToString("yyyy-MM-dd HH:mm:ss") + "','" + SqlText(InputParameters)
-                            + "','" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','" + SqlText(WindowsIdentity.GetCurrent().Name.ToString()) + "')";
+                            + "','" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','" + SqlText(WindowsIdentity.GetCurrent().Name) + "')";
                 BankIntegrationsClass.sm.ExecuteStmts(s, "trac");
                 s = "select max(logid) from TracDllLog";
                 LogId = Convert.ToInt64(BankIntegrationsClass.sm.fetchData(s, "trac"));
@@ -668,7 +666,7 @@ namespace bankintegrations
                         StmtRecords.transactionId = jsonres[i].transactionId;
                         StmtRecords.type = jsonres[i].type;
                         StmtRecords.balance = jsonres[i].balance;
-                        StmtRecords.bankLedgerCode = Convert.ToInt32(BSM.bankLedgercode);
+                        StmtRecords.bankLedgerCode = BSM.bankLedgercode;
                         StmtRecords.bankId = Convert.ToInt16(BSM.bankId);
                         StmtRecords.empId = BSM.empId;
                     }

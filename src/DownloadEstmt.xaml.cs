@@ -66,7 +66,6 @@ namespace BankIntegrations {
             Model.InputData inputdata = new Model.InputData();
             Model.Outputstatus status = new Model.Outputstatus();
             Model.BankStmtParams Params = new Model.BankStmtParams();
-            Model.ErrorJson ErrMsg = new Model.ErrorJson();
             bankintegrations.Services services = new bankintegrations.Services();
 
             try
@@ -108,7 +107,7 @@ namespace BankIntegrations {
                             if (status.code != "200" && status.message.ToLower().Contains("not exist for the account") == false)
                             {
                                 // Error while Fetch Bank Status
-                                BankIntegrationsClass.ProcessSmartMsgBox("Download E-Stmt", "Bank Statement Download Error occurred while processing for the date:" + currentdate + ". Error: " + status.message.ToString(),0,"");
+                                BankIntegrationsClass.ProcessSmartMsgBox("Download E-Stmt", "Bank Statement Download Error occurred while processing for the date:" + currentdate + ". Error: " + status.message,0,"");
                             }
                             dt=dt.AddDays(1);
                         }
@@ -135,8 +134,7 @@ namespace BankIntegrations {
         {
             System.DateTime dtFrom  = System.DateTime.ParseExact(fromdate, "dd/MM/yyyy", null);
             System.DateTime dtTo  = System.DateTime.ParseExact(todate, "dd/MM/yyyy", null);
-            int days = System.Convert.ToInt32((dtTo - dtFrom).TotalDays);
-            return (days);
+            return System.Convert.ToInt32((dtTo - dtFrom).TotalDays);
         }
 
         private string GetBankLedgercode(string BankName)
@@ -146,8 +144,7 @@ namespace BankIntegrations {
                                "join accconbankledgermapping acbl on acl.ledgercode=acbl.bankledgercode " +
                                "join accgroupmaster acg on acl.groupcode = acg.groupcode " +
                                "where secondarylvl_basegroupcode in (12) and acl.ledgername='"+ safeBankName + "' ";
-            string ledgercode = BankIntegrationsClass.sm.fetchData(sqlstring, "trac");
-            return (ledgercode);
+            return BankIntegrationsClass.sm.fetchData(sqlstring, "trac");
         }
 
         /// <summary>

@@ -78,16 +78,15 @@ namespace BankIntegrations {
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
         private void cmdOk_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            Model.ErrorJson ErrOut = new Model.ErrorJson();
             Model.InputData inputdata = new Model.InputData();
             Model.BankStmtParams Params = new Model.BankStmtParams();
             BankIntegrationsClass bankclass = new BankIntegrationsClass();
             Utils.Errorhandler err = new Utils.Errorhandler();
             try
             {
-                if (pwdOTP.Password.ToString() != "" && pwdOTP.Password.ToString() != null)
+                if (pwdOTP.Password != "" && pwdOTP.Password != null)
                 {
-                    inputdata.otp = pwdOTP.Password.ToString();
+                    inputdata.otp = pwdOTP.Password;
                     inputdata.apitype = Model.APITypes.APITransactionInitiation;
                     this.Dispatcher.Invoke(new System.Action(() => { System.Windows.Window.GetWindow(this.Parent).Close(); }), System.Windows.Threading.DispatcherPriority.Send);
                     BankIntegrationsClass.ProcessBankStatus(inputdata, Params);                  
@@ -103,9 +102,6 @@ namespace BankIntegrations {
             catch (System.Exception ex)
             {
                 BankIntegrationsClass.sm.ExecuteStmts("update med_seq_mast set msqm_tran_slno = 0 where msqm_tran_type = 'OTPINIT'", "trac");
-                ErrOut.code = "400";
-                ErrOut.message = ex.Message;
-                ErrOut.status = "failure";
                 err.WriteErrordata(ex.Message, "OTP->CmdOk_Click", "400", "");
             }
         }

@@ -33,8 +33,7 @@ namespace BankIntegrations
             SetLicenseCountData("732");
             SetLicensePageURL("732");
             url = services.GetPropertyValue(1, "AccountCreation");
-            Uri ur = new Uri(url); 
-            this.linkCreationURL.NavigateUri = ur;
+            this.linkCreationURL.NavigateUri = new Uri(url);
         }
         public RegistrationDashBoard(RegDashbrdParams RDP)
         {
@@ -51,8 +50,7 @@ namespace BankIntegrations
                 SetLicenseCountData("732");
                 SetLicensePageURL("732");
                 url = services.GetPropertyValue(1, "AccountCreation");
-                Uri ur = new Uri(url);
-                this.linkCreationURL.NavigateUri = ur;
+                this.linkCreationURL.NavigateUri = new Uri(url);
             }
         }
         private void btnAddUserDtl_Click(object sender, RoutedEventArgs e)
@@ -71,7 +69,6 @@ namespace BankIntegrations
                     {
                         String StrEmpName = BankIntegrationsClass.sm.fetchData("select REM_EMP_USERID from rsm_employee_master where rem_emp_id=" + StrempID, "trac");
                         RP.empName = StrEmpName;
-                        ComboBoxItem cmbbank = (ComboBoxItem)comboBankName.SelectedItem;
                         RP.bankId =RDP.bankId;
                         RP.baseProduct = RDP.baseProduct;
                         this.Dispatcher.Invoke(() => { Window.GetWindow(this.Parent).Close(); }, System.Windows.Threading.DispatcherPriority.Send);
@@ -204,8 +201,7 @@ namespace BankIntegrations
             try
             {
                 url = services.GetPropertyValue(1, "AccountCreation");
-                Uri ur = new Uri(url);
-                this.linkCreationURL.NavigateUri = ur;
+                this.linkCreationURL.NavigateUri = new Uri(url);
                 users = new ObservableCollection<UserDetails>();
                 ObservableCollection<MappingDetails> map = new ObservableCollection<MappingDetails>();
                 DataTable dt = new DataTable();
@@ -351,9 +347,7 @@ namespace BankIntegrations
             InputData inputData = new InputData();
             Errorhandler eh = new Errorhandler();
             BankIntegrationsClass bc = new BankIntegrationsClass();
-            Outputstatus op = new Outputstatus();
             BankStmtParams BI = new BankStmtParams();
-            Services S = new Services();
             try
             {
                 dynamic StrInputData = JObject.Parse(Convert.ToString((sender as Button).Tag));

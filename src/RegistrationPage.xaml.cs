@@ -72,7 +72,7 @@ namespace BankIntegrations
                         var regstate = CheckDataAlreadyExist(txtBankCorpId.Text, txtBankUserId.Text, urn, txtAccountNo.Text, txtIfscCode.Text, listBankLedger.Text, Convert.ToInt32(Empid));
                         if (regstate == null)
                         {
-                            var Registrationlog = InsertNewRegistrationDetails(Input_Json.bankId, txtBankCorpId.Text.ToString(), txtBankUserId.Text.ToString(), txtBankAliasId.Text.ToString(), urn, Bankledgercode, txtAccountNo.Text.ToString(), txtIfscCode.Text.ToString(), Empid, Privilegecode, regstate);
+                            var Registrationlog = InsertNewRegistrationDetails(Input_Json.bankId, txtBankCorpId.Text, txtBankUserId.Text, txtBankAliasId.Text, urn, Bankledgercode, txtAccountNo.Text, txtIfscCode.Text, Empid, Privilegecode, regstate);
                             if (Registrationlog != "success")
                             {
                                 throw new ArgumentException(Registrationlog);
@@ -93,10 +93,10 @@ namespace BankIntegrations
                     bankintegrations.Services.UpdateRegistrationStatus(Input_Json.BaseProduct);
                     BankIntegrationsClass.ProcessSmartMsgBox("Registration", Incoming_Json.message.ToString(), Incoming_Json.code == "200" ? 1 : 0, "");
 
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         Window.GetWindow(Parent).Close();
-                    }), DispatcherPriority.Send);
+                    }, DispatcherPriority.Send);
                 }
                 else
                 {
@@ -104,20 +104,20 @@ namespace BankIntegrations
                     BankIntegrationsClass.sm.ExecuteStmts(updateqry, "trac");
                     updateqry = "update accconbankuserdtl set privileges=" + Privilegecode + " where Bankid=" + Input_Json.bankId + " and Corpid='" + SqlText(Input_Json.corpId) + "' and userid='" + SqlText(Input_Json.userId) + "' and aliasid='" + SqlText(Input_Json.aliasId) + "' and emp_id=" + Empid + "";
                     BankIntegrationsClass.sm.ExecuteStmts(updateqry, "trac");
-                    this.Dispatcher.Invoke((Action)(() =>
+                    this.Dispatcher.Invoke(() =>
                     {
                         Window.GetWindow(Parent).Close();
-                    }), DispatcherPriority.Send);
+                    }, DispatcherPriority.Send);
 
                     BankIntegrationsClass.ProcessSmartMsgBox("Registration", "User Details Updated Successfully", 1, "");
                 }
                 item = (RegistrationParams)(sender as Button).Tag;
                 RDP.bankId = item.bankId;
                 RDP.baseProduct = item.baseProduct;
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     Window.GetWindow(Parent).Close();
-                }), DispatcherPriority.Send);
+                }, DispatcherPriority.Send);
                 BankIntegrationsClass.ProcessRegistrationDashboard(RDP);
             }
             catch (Exception ex)
@@ -199,8 +199,8 @@ namespace BankIntegrations
                 {
                     for (int iCnt = 0; iCnt < Cnt; iCnt++)
                     {
-                        if ((Convert.ToInt32(ExistDtTl.Rows[iCnt][0]) == Convert.ToInt32(Bankid) && ExistDtTl.Rows[iCnt][1].ToString() == Corpid && ExistDtTl.Rows[iCnt][2].ToString() == Userid && Convert.ToInt32(ExistDtTl.Rows[iCnt][3]) == Convert.ToInt32(emp_id) && ExistDtTl.Rows[iCnt][4].ToString() == urn) ||
-                            (Convert.ToInt32(ExistDtTl.Rows[iCnt][0]) == Convert.ToInt32(Bankid) && ExistDtTl.Rows[iCnt][1].ToString() == Corpid && ExistDtTl.Rows[iCnt][2].ToString() == Userid && Convert.ToInt32(ExistDtTl.Rows[iCnt][5]) == Convert.ToInt32(Bankledgercode) && Convert.ToInt32(ExistDtTl.Rows[iCnt][3]) == Convert.ToInt32(emp_id)))
+                        if ((Convert.ToInt32(ExistDtTl.Rows[iCnt][0]) == Bankid && ExistDtTl.Rows[iCnt][1].ToString() == Corpid && ExistDtTl.Rows[iCnt][2].ToString() == Userid && Convert.ToInt32(ExistDtTl.Rows[iCnt][3]) == Convert.ToInt32(emp_id) && ExistDtTl.Rows[iCnt][4].ToString() == urn) ||
+                            (Convert.ToInt32(ExistDtTl.Rows[iCnt][0]) == Bankid && ExistDtTl.Rows[iCnt][1].ToString() == Corpid && ExistDtTl.Rows[iCnt][2].ToString() == Userid && Convert.ToInt32(ExistDtTl.Rows[iCnt][5]) == Convert.ToInt32(Bankledgercode) && Convert.ToInt32(ExistDtTl.Rows[iCnt][3]) == Convert.ToInt32(emp_id)))
                         {
                             throw new ArgumentException("The Registration Details already exist. Make sure that the details entered are correct.");
                         }
@@ -209,11 +209,11 @@ namespace BankIntegrations
 
                 string query;
                 string bankname = BankIntegrationsClass.sm.fetchData("select bankname from accconnectedbanks where bankid=" + Bankid + "", "trac");
-                query = "insert into accconbankuserdtl(Bankid,corpid,userid,aliasid,urn,emp_id,registration_state,privileges) values(" + Convert.ToInt32(Bankid) + ",'" + SqlText(Corpid) + "','" + SqlText(Userid) + "','" + SqlText(Aliasid) + "','" + SqlText(urn) + "'," + Convert.ToInt32(emp_id) + "," + Convert.ToUInt32(Registration_state) + "," + privileges + ")";
+                query = "insert into accconbankuserdtl(Bankid,corpid,userid,aliasid,urn,emp_id,registration_state,privileges) values(" + Bankid + ",'" + SqlText(Corpid) + "','" + SqlText(Userid) + "','" + SqlText(Aliasid) + "','" + SqlText(urn) + "'," + Convert.ToInt32(emp_id) + "," + Convert.ToUInt32(Registration_state) + "," + privileges + ")";
                 BankIntegrationsClass.sm.ExecuteStmts(query, "trac");
 
                 query = "insert into accconbankledgermapping (bankid,corpid,userid,aliasid,bankledgercode,Accountno,IFSCCode) " +
-                    "values(" + Convert.ToInt32(Bankid) + ",'" + SqlText(Corpid) + "','" + SqlText(Userid) + "','" + SqlText(Aliasid) + "'," + Convert.ToInt32(Bankledgercode) + ",'" + SqlText(BankAccNo) + "','" + SqlText(IFSC) + "')";
+                    "values(" + Bankid + ",'" + SqlText(Corpid) + "','" + SqlText(Userid) + "','" + SqlText(Aliasid) + "'," + Convert.ToInt32(Bankledgercode) + ",'" + SqlText(BankAccNo) + "','" + SqlText(IFSC) + "')";
                 BankIntegrationsClass.sm.ExecuteStmts(query, "trac");
 
                 query = "insert into ACCLEDGER_BENEFICIARY (ledgercode,accountno,BankName,branchname,IFSCCODE,accounttype,bencode,ACHolderName) " +
@@ -332,10 +332,10 @@ namespace BankIntegrations
                 item = (RegistrationParams)(sender as Button).Tag;
                 RDP.bankId = item.bankId;
                 RDP.baseProduct = item.baseProduct;
-                this.Dispatcher.Invoke((Action)(() =>
+                this.Dispatcher.Invoke(() =>
                 {
                     Window.GetWindow(Parent).Close();
-                }), DispatcherPriority.Send);
+                }, DispatcherPriority.Send);
                 BankIntegrationsClass.ProcessRegistrationDashboard(RDP);
             }
             catch (Exception ex)

@@ -18,7 +18,7 @@ namespace BankIntegrations.Utils
 
                 if (filename == "")
                 {
-                    filename = filename == "" ? BankIntegrationsClass.con.getTracLogPath() : filename;
+                    filename = BankIntegrationsClass.con.getTracLogPath();
                 }
 
                 StreamWriter w = File.Exists(filename) ? File.AppendText(filename) : new StreamWriter(filename);
