@@ -6,7 +6,7 @@ namespace BankIntegrations {
     /// <summary>
     /// DownloadEstmt
     /// </summary>
-    public partial class DownloadEstmt : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector {
+    public partial class DownloadEstmt : System.Windows.Controls.UserControl {
         
         /// <summary>
         /// DownloadEstmt

@@ -2,22 +2,13 @@
 
 namespace BankIntegrations {
     using System;
-    using System.Windows;
-    using System.Windows.Automation;
-    using System.Windows.Controls;
-    using System.Windows.Controls.Primitives;
-    using System.Windows.Ink;
-    using System.Windows.Media.Animation;
-    using System.Windows.Media.Effects;
-    using System.Windows.Media.Media3D;
-    using System.Windows.Media.TextFormatting;
     using System.Windows.Threading;
     
     
     /// <summary>
     /// OTPForm
     /// </summary>
-    public partial class OTPForm : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector {
+    public partial class OTPForm : System.Windows.Controls.UserControl {
         
         public string otpValue;
         

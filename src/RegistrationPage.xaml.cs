@@ -43,7 +43,7 @@ namespace BankIntegrations
 
             try
             {
-                string Empid = GetUserdetails(ListEmpName.Text);
+                string Empid = GetEmpId(ListEmpName.Text);
                 if (!CheckMandatoryFields(txtBankCorpId.Text, txtBankUserId.Text, txtAccountNo.Text, txtIfscCode.Text))
                 {
                     throw new ArgumentException("Mandatory fields are not entered.");
@@ -53,7 +53,7 @@ namespace BankIntegrations
                     BankIntegrationsClass.ProcessSmartMsgBox("Registration", "Employee license is not available", 0, "");
                     return;
                 }
-                string Bankledgercode = GetBankcode(listBankLedger.Text);
+                string Bankledgercode = GetBankLedgercode(listBankLedger.Text);
                 int Privilegecode = GetPrivilegeCode(chkAutoBrs.IsChecked.Value, chkPayment.IsChecked.Value);
                 item = (RegistrationParams)(sender as Button).Tag;
                 Input_Json.bankId = item.bankId;
@@ -155,13 +155,13 @@ namespace BankIntegrations
 
             return Privilegecode;
         }
-        private string GetUserdetails(string Empname)
+        private string GetEmpId(string Empname)
         {
             string qry = "select top 1 rem_emp_id from rsm_employee_master where rem_active='A'  and REM_EMP_USERID='" + SqlText(Empname) + "'";
             return BankIntegrationsClass.sm.fetchData(qry, "trac");
         }
 
-        private string GetBankcode(string BankName)
+        private string GetBankLedgercode(string BankName)
         {
             string qry = "select top 1 ledgercode from accledgermaster acl join accgroupmaster acg on acl.groupcode = acg.groupcode and acl.ledgername='" + SqlText(BankName) + "' where secondarylvl_basegroupcode in (12)";
             return BankIntegrationsClass.sm.fetchData(qry, "trac");
